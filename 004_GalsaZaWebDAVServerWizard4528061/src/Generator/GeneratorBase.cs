@@ -1,0 +1,17 @@
+using GalsaZa.WebDav.Server.SampleGenerator4_5_2806;
+
+namespace GalsaZa.WebDAV.Server.Wizard4_5_2806_10.Generator
+{
+    public abstract class GeneratorBase    
+    {
+        /// <summary>
+        /// Created once per generator; Params always returns this same instance.
+        /// </summary>
+        readonly ProcessingParams prms = new ProcessingParams();
+        public ProcessingParams Params
+        {
+            get { return prms; }
+        }        
+        public abstract bool Generate(object view);
+    }
+}
