@@ -339,8 +339,7 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2909
                     {
                         return null;
                     }
-                    // Projects.Item in EnvDTE is 1-based, so index 0 may throw.
-                    return proj.Item(0);
+                    return proj.Item(1);
                 }
             }
             return activeSolutionProjects.GetValue(0) as Project;

@@ -305,8 +305,7 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2806
                     EnvDTE.Projects solutionProjects = dte.Solution.Projects;
                     if (solutionProjects == null || solutionProjects.Count == 0)
                         return null;
-                    // Projects.Item is called with index 0 here.
-                    return solutionProjects.Item(0);
+                    return solutionProjects.Item(1);
                 }
             }
 

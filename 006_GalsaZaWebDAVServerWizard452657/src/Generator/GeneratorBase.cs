@@ -1,4 +1,4 @@
-using GalsaZa.WebDav.Server.SampleGenerator4_5_2657;
+using GalsaZa.WebDav.Server.SampleGenerator4_5_2806;
 using System.Windows.Forms;
 
 namespace GalsaZa.WebDAV.Server.Wizard4_5_2657.Generator

@@ -1,5 +1,4 @@
 using GalsaZa.WebDAV.Server.Wizard4_5_2806_14.Forms;
-using GalsaZa.WebDAV.Server.Wizard4_5_2806_14.PageWizard;
 using GalsaZa.WebDav.Server.SampleGenerator4_5_2806;
 using Microsoft.VisualStudio.CommandBars;
 using EnvDTE80;

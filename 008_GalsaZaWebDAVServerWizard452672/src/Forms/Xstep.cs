@@ -11,7 +11,7 @@ namespace GalsaZa.WebDAV.Server.Wizard4_5_2672.Forms
         /// <summary>
         /// Contains all needed for processing information.
         /// </summary>
-        protected GalsaZa.WebDav.Server.SampleGenerator4_5_2672.ProcessingParams pParams;
+        protected GalsaZa.WebDav.Server.SampleGenerator4_5_2806.ProcessingParams pParams;
 
         /// <summary>
         /// Help URI for current step.

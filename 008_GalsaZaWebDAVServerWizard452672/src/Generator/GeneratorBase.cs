@@ -1,4 +1,4 @@
-using GalsaZa.WebDav.Server.SampleGenerator4_5_2672;
+using GalsaZa.WebDav.Server.SampleGenerator4_5_2806;
 using EnvDTE;
 using VSLangProj;
 using System.Windows.Forms;

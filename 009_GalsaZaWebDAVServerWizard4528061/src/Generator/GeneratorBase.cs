@@ -1,4 +1,3 @@
-using GalsaZa.WebDAV.Server.Wizard4_5_2806_12.Presentation;
 using EnvDTE;
 using EnvDTE80;
 using VSLangProj;

@@ -1,0 +1,2 @@
+<%@ Page Language="C#" %>
+<html><body>Sample web site</body></html>
