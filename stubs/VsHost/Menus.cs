@@ -72,24 +72,22 @@ namespace VsHost
             foreach (XElement group in vsct.Descendants(ns + "Group"))
             {
                 string id = (string)group.Attribute("id");
-                List<XElement> groupButtons = vsct.Descendants(ns + "Button")
+                List<MenuItem> groupButtons = vsct.Descendants(ns + "Button")
                     .Where(b => (string)b.Element(ns + "Parent").Attribute("id") == id)
-                    .OrderBy(b => Number((string)b.Attribute("priority"))).ToList();
-                foreach (XElement button in groupButtons)
-                {
-                    buttons.Add(new MenuItem
+                    .OrderBy(b => Number((string)b.Attribute("priority")))
+                    .Select(b => new MenuItem
                     {
-                        Caption = button.Descendants(ns + "ButtonText").First().Value,
-                        Command = new CommandID(new Guid(symbols[(string)button.Attribute("guid")]), Number(symbols[(string)button.Attribute("id")]))
-                    });
-                }
+                        Caption = b.Descendants(ns + "ButtonText").First().Value,
+                        Command = new CommandID(new Guid(symbols[(string)b.Attribute("guid")]), Number(symbols[(string)b.Attribute("id")]))
+                    }).ToList();
+                buttons.AddRange(groupButtons);
                 IEnumerable<XElement> placements = vsct.Descendants(ns + "CommandPlacement").Where(p => (string)p.Attribute("id") == id);
                 foreach (XElement placement in placements.Concat(new[] { group }))
                 {
                     string bar;
                     if (barOfParent.TryGetValue((string)placement.Element(ns + "Parent").Attribute("id"), out bar))
                     {
-                        List<MenuItem> items = buttons.Skip(buttons.Count - groupButtons.Count).Select(b => new MenuItem { Caption = b.Caption, Command = b.Command }).ToList();
+                        List<MenuItem> items = groupButtons.Select(b => new MenuItem { Caption = b.Caption, Command = b.Command }).ToList();
                         groups.Add(Tuple.Create(bar, Number((string)placement.Attribute("priority")), items));
                     }
                 }

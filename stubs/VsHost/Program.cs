@@ -75,6 +75,7 @@ namespace VsHost
                 foreach (MenuItem button in buttons[i])
                 {
                     MenuCommand command = services[i].FindCommand(button.Command);
+                    // Asking the status raises BeforeQueryStatus, as a menu about to show does.
                     int status = command.OleStatus;
                     Console.WriteLine(button.Caption + ": " + (command.Enabled ? "enabled" : "disabled"));
                     if (button.Caption == click)

@@ -73,12 +73,13 @@ namespace VsHost
                 }
             }
             HostProject active = Projects.FirstOrDefault(p => p.Name == selected);
+            List<Project> proxies = Projects.Select(p => p.Proxy).ToList();
             Solution solution = Make<Solution>(
                 "FullName", sln,
                 "Projects", Make<Projects>(
                     "Count", Projects.Count,
-                    "Item", F(a => Item(Projects.Select(p => p.Proxy).ToList(), a[0])),
-                    "GetEnumerator", F(a => Projects.Select(p => p.Proxy).GetEnumerator())),
+                    "Item", F(a => Item(proxies, a[0])),
+                    "GetEnumerator", F(a => proxies.GetEnumerator())),
                 "SolutionBuild", Make<SolutionBuild>("StartupProjects", new object[0]));
             IVsSolution vsSolution = Make<IVsSolution>("GetProjectOfUniqueName", F(GetProjectOfUniqueName));
             ILocalRegistry2 localRegistry = Make<ILocalRegistry2>("GetLocalRegistryRoot", F(a =>

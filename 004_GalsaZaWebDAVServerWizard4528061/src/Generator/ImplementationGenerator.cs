@@ -54,8 +54,9 @@ namespace GalsaZa.WebDAV.Server.Wizard4_5_2806_10.Generator
                 string license = key == null ? null : key.GetValue("License") as string;
                 if (license != null)
                 {
-                    File.WriteAllText(Path.Combine(target, "License.lic"), license);
-                    AddToProject(Path.Combine(target, "License.lic"));
+                    string licenseFile = Path.Combine(target, "License.lic");
+                    File.WriteAllText(licenseFile, license);
+                    AddToProject(licenseFile);
                 }
             }
             status.Text = "The server implementation is added.";
