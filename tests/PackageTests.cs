@@ -18,8 +18,8 @@ namespace GalsaZa.Tests
         private string folder;
 
         /// <summary>
-        /// The sample solution with a class library, a Visual Basic site, a site that has the engine
-        /// and a site on a server whose files SlnRelativePath gives.
+        /// The sample solution with a class library, a Visual Basic site, a site that has the engine,
+        /// a site on a server whose files SlnRelativePath gives and a project left unloaded.
         /// </summary>
         private string Solution()
         {
@@ -33,6 +33,7 @@ namespace GalsaZa.Tests
             Directory.CreateDirectory(Path.Combine(folder, "UrlSite"));
             string sln = Path.Combine(folder, "Sample.sln");
             File.AppendAllText(sln, "Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"ClassLib\", \"ClassLib\\ClassLib.csproj\", \"{1}\"\r\nEndProject\r\n"
+                + "Project(\"{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}\") = \"Unloaded\", \"Unloaded\\Unloaded.csproj\", \"{3}\"\r\nEndProject\r\n"
                 + Site("VbSite", "VbSite\\", "Visual Basic") + Site("EngineSite", "EngineSite\\", "Visual C#")
                 + Site("UrlSite", "http://localhost/UrlSite", "Visual C#\"\r\n\t\tSlnRelativePath = \"UrlSite\\"));
             return sln;
@@ -121,6 +122,7 @@ namespace GalsaZa.Tests
         [InlineData("ClassLib", "4.5.2909", OnlyWeb)]
         [InlineData("VbSite", "4.5.2806", OnlyWeb)]
         [InlineData("EngineSite", "4.5.2806", AlreadyAdded)]
+        [InlineData("Unloaded", "4.5.2806", OnlyWeb)]
         public void CommandsAreEnabledOnlyWhereTheEngineCanBeAdded(string project, string version, string refusal)
         {
             Setup.Install();

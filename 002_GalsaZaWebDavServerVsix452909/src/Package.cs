@@ -105,7 +105,7 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2909
                     command = control;
                     // Clears the group separator when the preceding control is also one of these
                     // commands, so the pair stays in one group.
-                    if (command.BeginGroup && IsGalsaZaControl(cBar.Controls[commandIndex - 1]))
+                    if (command.BeginGroup && commandIndex > 1 && IsGalsaZaControl(cBar.Controls[commandIndex - 1]))
                     {
                         command.BeginGroup = false;
                     }
@@ -116,9 +116,9 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2909
             // command remains null.
             int targetIndex = commandIndex;
             // Walks forward over adjacent controls with the shared caption prefix while this
-            // caption sorts after them, keeping these commands in ordinal caption order; indexing
-            // past the last control throws.
-            while (IsGalsaZaControl(cBar.Controls[targetIndex + 1])
+            // caption sorts after them, keeping these commands in ordinal caption order, up to the
+            // last control.
+            while (targetIndex < cBar.Controls.Count && IsGalsaZaControl(cBar.Controls[targetIndex + 1])
                 && commandText.CompareTo(cBar.Controls[targetIndex + 1].Caption) > 0)
             {
                 ++targetIndex;
@@ -137,11 +137,11 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2909
 
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
-            // Controls are 1-based; at i = 1 the lookup of index 0 is made before any later check.
+            // Controls are 1-based; the first control has none before it.
             for (int i = 1; i <= projectMenu.Controls.Count; ++i)
             {
                 CommandBarControl control = projectMenu.Controls[i];
-                if (control.BeginGroup && IsGalsaZaControl(control) && IsGalsaZaControl(projectMenu.Controls[i - 1]))
+                if (control.BeginGroup && IsGalsaZaControl(control) && i > 1 && IsGalsaZaControl(projectMenu.Controls[i - 1]))
                 {
                     control.BeginGroup = false;
                 }

@@ -101,9 +101,8 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2806
                 {
                     position = control.Index;
                     movingControl = control;
-                    // Controls are 1-based, so if the match is the first control, index position -
-                    // 1 is 0.
-                    if (movingControl.BeginGroup && IsGalsaZaControl(projectMenu.Controls[position - 1]))
+                    // Controls are 1-based, so the first control has no control before it.
+                    if (movingControl.BeginGroup && position > 1 && IsGalsaZaControl(projectMenu.Controls[position - 1]))
                         movingControl.BeginGroup = false;
                     break;
                 }
@@ -112,7 +111,7 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2806
             int i;
             // Walks down over adjacent items sharing the prefix whose captions sort before this
             // one, giving the alphabetical slot; if the item is not found, position stays 0.
-            for (i = position; IsGalsaZaControl(projectMenu.Controls[i + 1]) && commandText.CompareTo(projectMenu.Controls[i + 1].Caption) > 0; i++) { }
+            for (i = position; i < projectMenu.Controls.Count && IsGalsaZaControl(projectMenu.Controls[i + 1]) && commandText.CompareTo(projectMenu.Controls[i + 1].Caption) > 0; i++) { }
 
             if (position != i)
             {
@@ -127,14 +126,13 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2806
 
         private static void RemoveExtraSeparators(CommandBar projectMenu)
         {
-            // Starts at 1 because controls are 1-based, yet the check still reads index i - 1,
-            // which is 0 on the first pass.
+            // Starts at 1 because controls are 1-based; the first control has none before it.
             for (int i = 1; i <= projectMenu.Controls.Count; ++i)
             {
                 CommandBarControl control = projectMenu.Controls[i];
                 // Removes a group separator placed between two neighbouring items that share the
                 // prefix, so they appear as one group.
-                if (control.BeginGroup && IsGalsaZaControl(control) &&
+                if (control.BeginGroup && IsGalsaZaControl(control) && i > 1 &&
                     IsGalsaZaControl(projectMenu.Controls[i - 1]))
                 {
                     control.BeginGroup = false;
@@ -146,8 +144,8 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2806
         {
             using (RegistryKey versionKey = Registry.CurrentUser.OpenSubKey(regVersionKey))
             {
-                // With no key present, the method reports configuration as still pending, which
-                // allows sorting.
+                // With no key present, the method reports the menus as already configured, so
+                // nothing is sorted.
                 if (null == versionKey)
                     return true;
                 return null == versionKey.GetValue(dteversion);
@@ -410,8 +408,7 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2806
 
             service = GetService(proj.DTE, typeof(IVsSolution));
             solution = (IVsSolution)service;
-            // When the lookup fails, projectTypeGuids stays empty and the Guid parsing below
-            // throws on that empty string.
+            // When the lookup fails, projectTypeGuids stays empty and the list of GUIDs is empty.
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
             if (result == 0)
             {
@@ -419,7 +416,7 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2806
                 result = aggregatableProject.GetAggregateProjectTypeGuids(out projectTypeGuids);
             }
 
-            string[] alltypeguids = projectTypeGuids.Split(';');
+            string[] alltypeguids = projectTypeGuids.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             List<Guid> guidList = new List<Guid>(alltypeguids.Length);
             foreach (string typeGuid in alltypeguids)
             {

@@ -39,6 +39,7 @@ namespace VsHost
     {
         public const string WebSiteKind = "{E24C65DC-7377-472b-9ABA-BC803B73C61A}";
         public const string CSharpKind = "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}";
+        private const string UnloadedKind = "{67294A52-A4F0-11D2-AA88-00C04F688DDE}";
         private const string CSharpLanguage = "{B5E9BD34-6D3E-4B5D-925E-8A43B79820B4}";
         private const string VBLanguage = "{B5E9BD33-6D3E-4B5D-925E-8A43B79820B4}";
         private static readonly Regex projectLine = new Regex("^Project\\(\"(\\{[^}]+\\})\"\\) = \"([^\"]*)\", \"([^\"]*)\"");
@@ -137,6 +138,13 @@ namespace VsHost
                 project.FullName = url ? path : Folder(slnFolder, path);
                 project.Folder = url && properties.TryGetValue("SlnRelativePath", out relative) ? Folder(slnFolder, relative) : project.FullName;
             }
+            else if (!File.Exists(Path.Combine(slnFolder, Local(path))))
+            {
+                // A project whose file is missing stays unloaded: it has no hierarchy to be had by
+                // its unique name.
+                project.Kind = UnloadedKind;
+                project.FullName = "";
+            }
             else
             {
                 if (string.Equals(project.Kind, CSharpKind, StringComparison.OrdinalIgnoreCase))
@@ -202,7 +210,7 @@ namespace VsHost
         private object GetProjectOfUniqueName(object[] args)
         {
             HostProject project = Projects.FirstOrDefault(p => p.UniqueName == (string)args[0]);
-            if (project == null)
+            if (project == null || project.Kind == UnloadedKind)
             {
                 return unchecked((int)0x80004005);
             }
