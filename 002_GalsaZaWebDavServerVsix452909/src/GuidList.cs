@@ -8,9 +8,9 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2909
         public const string guidVSPackage2012CmdSetString = "9306bc8b-738b-4ee1-93d2-111a38870e4c";
 
         /// <summary>
-        /// Same value as the command set GUID string, so menu commands built from it match the
-        /// command set declared for the package.
+        /// The command set GUID, so menu commands built from it match the command set declared for
+        /// the package.
         /// </summary>
-        public static readonly Guid guidWizardPackage2010Project = new Guid("9306bc8b-738b-4ee1-93d2-111a38870e4c");
+        public static readonly Guid guidWizardPackage2010Project = new Guid(guidVSPackage2012CmdSetString);
     };
 }

@@ -18,14 +18,14 @@ using VSLangProj;
 namespace GalsaZa.WebDav.Server.Vsix4_5_2806
 {
     /// <summary>
-    /// Auto-loads on the UI context GUID so the menu position can be tidied before either command
+    /// Auto-loads once a solution exists so the menu position can be tidied before either command
     /// is first used.
     /// </summary>
     [PackageRegistration(UseManagedResourcesOnly = true)]
     [InstalledProductRegistration("#110", "#112", "4.5.2806", IconResourceID = 400)]
     [ProvideMenuResource("Menus.ctmenu", 1)]
     [Guid(GuidList.guidVSPackage2012PkgString)]
-    [ProvideAutoLoad("{f1536ef8-92ec-443c-9ed7-fdadf150da82}")] 
+    [ProvideAutoLoad(UIContextGuids80.SolutionExists)]
     public sealed class VSixPackage4_5_2806 : Package
     {
         /// <summary>
@@ -329,7 +329,7 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2806
             if (project.Kind == "{E24C65DC-7377-472b-9ABA-BC803B73C61A}") //IISWebSite 
             {
                 if (null != project.CodeModel &&
-                    project.CodeModel.Language != "{B5E9BD34-6D3E-4B5D-925E-8A43B79820B4}") //IDE_LANGUAGE_CSHARP
+                    project.CodeModel.Language != CodeModelLanguageConstants.vsCMLanguageCSharp)
                     return ProjectStatus.WrongLanguage;
 
                 // Handles the case where FullName names an existing folder; the bin folder is then
