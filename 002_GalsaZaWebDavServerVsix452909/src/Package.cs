@@ -279,7 +279,7 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2909
                     if (type.FullName.StartsWith("GalsaZa.WebDAV.Server.Wizard") && type.FullName.EndsWith("Connect"))
                     {
                         // The clicked command's ID selects which implementation the wizard adds.
-                        RunMethod(type, "RunVsix", (int)(sender as OleMenuCommand).CommandID.ID);
+                        RunMethod(type, "RunVsix", (sender as OleMenuCommand).CommandID.ID);
                     }
                 }
             }
@@ -430,14 +430,12 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2909
             }
 
             string projectTypeGuidsSinglestring = "";
-            object service = null;
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
 
             // A non-zero result or a non-aggregatable hierarchy leaves the string empty, giving an
@@ -489,7 +487,7 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2909
 
         public static string GetFullPath(Project project)
         {
-            string path = (project.Properties.Item("FullPath").Value).ToString();
+            string path = project.Properties.Item("FullPath").Value.ToString();
             // Project-file paths get the file name appended; folder-based projects get a single
             // trailing backslash.
             if (project.FullName.EndsWith(".csproj", StringComparison.InvariantCultureIgnoreCase))

@@ -251,7 +251,7 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2806
                         // Every type ending in "Connect" inside the wizard namespace is invoked,
                         // so more than one match means more than one run.
                         if (t.FullName.StartsWith("GalsaZa.WebDAV.Server.Wizard") && t.FullName.EndsWith("Connect"))
-                            RunMethod(t, "RunVsix", ((MenuCommand)(sender as OleMenuCommand)).CommandID.ID);
+                            RunMethod(t, "RunVsix", (sender as OleMenuCommand).CommandID.ID);
                     }
             }
             catch (Exception ex) { MessageBox.Show(ex.ToString()); }
@@ -336,7 +336,7 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2806
                 // looked for next to that path, using its parent directory.
                 if (Directory.Exists(project.FullName))
                 {
-                    string bin = Path.Combine(Path.GetDirectoryName(project.FullName), "bin"); ;
+                    string bin = Path.Combine(Path.GetDirectoryName(project.FullName), "bin");
                     if (File.Exists(Path.Combine(bin, @"GalsaZa.WebDAV.Server.dll")))
                     {
                         return ProjectStatus.WebDavAlreadyAdded;
@@ -400,14 +400,12 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2806
                 return null;
             }
             string projectTypeGuids = "";
-            object service = null;          
             IVsSolution solution = null;
             IVsHierarchy hierarchy = null;
             IVsAggregatableProject aggregatableProject = null;
             int result = 0;
 
-            service = GetService(proj.DTE, typeof(IVsSolution));
-            solution = (IVsSolution)service;
+            solution = (IVsSolution)GetService(proj.DTE, typeof(IVsSolution));
             // When the lookup fails, projectTypeGuids stays empty and the list of GUIDs is empty.
             result = solution.GetProjectOfUniqueName(proj.UniqueName, out hierarchy);
             if (result == 0)
