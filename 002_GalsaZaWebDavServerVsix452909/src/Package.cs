@@ -163,9 +163,9 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2909
 
         private static void SetMenuWasCustomized(string dteversion)
         {
-            int tmp = regVersionKey.LastIndexOf('\\');
-            string tmpSecondHalfOfKeyName = regVersionKey.Substring(tmp + 1);
-            bool needToCheck = false;
+            int slash = regVersionKey.LastIndexOf('\\');
+            string versionKeyName = regVersionKey.Substring(slash + 1);
+            bool removeVersionKey = false;
             // CreateSubKey recreates the key if absent, after which an empty key is deleted again
             // below.
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(regVersionKey))
@@ -178,19 +178,19 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2909
                     }
                     // Only when no version still awaits reordering is the whole version key
                     // removed from its parent.
-                    needToCheck = key.GetValueNames().Length == 0;
+                    removeVersionKey = key.GetValueNames().Length == 0;
                 }
             }
-            if (needToCheck)
+            if (removeVersionKey)
             {
                 // Splits the key path at the last backslash: parent path here, "4.5.2909" as the
                 // subkey name.
-                string tmpFirstHalfOfKeyName = regVersionKey.Remove(tmp);
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(tmpFirstHalfOfKeyName, true))
+                string parentKeyName = regVersionKey.Remove(slash);
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(parentKeyName, true))
                 {
                     if (key != null)
                     {
-                        key.DeleteSubKey(tmpSecondHalfOfKeyName);
+                        key.DeleteSubKey(versionKeyName);
                     }
                 }
             }
@@ -292,10 +292,10 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2909
         private void RunMethod(Type t, string methodName, int commandId)
         {
             MethodInfo methodInfo = t.GetMethod(methodName);
-            object dummyObject = Activator.CreateInstance(t);
+            object instance = Activator.CreateInstance(t);
             // RunVsix receives the DTE2 object and a command name string; any ID other than the
             // WebDAV command maps to the CalDAV/CardDAV name.
-            methodInfo.Invoke(dummyObject, new object[] { GetGlobalService(typeof(EnvDTE.DTE)) as EnvDTE80.DTE2,
+            methodInfo.Invoke(instance, new object[] { GetGlobalService(typeof(EnvDTE.DTE)) as EnvDTE80.DTE2,
                 commandId == (int)PkgCmdIDList.AddGalsaZaWebDAVServerImpl ? "AddGalsaZaWebDAVServerImpl" : "AddGalsaZaCalDAVCardDAVServerImpl" });
         }
 
@@ -382,8 +382,8 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2909
                         {
                             // The site path is the first quoted text on the SlnRelativePath line,
                             // taken relative to the solution folder.
-                            string[] tmp = line.Split('\"');
-                            string path = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), tmp[1]);
+                            string[] quotedParts = line.Split('\"');
+                            string path = Path.Combine(Path.GetDirectoryName(dte.Solution.FullName), quotedParts[1]);
                             if (Directory.EnumerateFiles(path, "GalsaZa.WebDAV.Server.dll", SearchOption.AllDirectories).Any())
                             {
                                 return ProjectStatus.WebDavAlreadyAdded;

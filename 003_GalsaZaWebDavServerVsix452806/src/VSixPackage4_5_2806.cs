@@ -368,7 +368,7 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2806
 
             if (project.Kind == "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}") //CSharp project
             {
-                bool canBeAdded = true;
+                bool noWebReference = true;
                 VSProject vsproj = (VSProject)project.Object;
                 foreach (Reference r in vsproj.References )
                 {
@@ -380,10 +380,10 @@ namespace GalsaZa.WebDav.Server.Vsix4_5_2806
                     // eligible; a project without either is reported as the wrong type.
                     if (r.Name == "System.Web" || r.Name == "System.Web.Mvc")
                     {
-                        canBeAdded = false;
+                        noWebReference = false;
                     }
                 }
-                if (!canBeAdded)
+                if (!noWebReference)
                     return ProjectStatus.WebDavCanBeAdded;
             }
             
